@@ -1,0 +1,43 @@
+namespace Torlalor.JALNOTEC.HDSService {
+    using System.ComponentModel;
+    using System.Collections.Generic;
+    using Torlalor.JALNOTEC.RemotingHDS;
+
+    [RunInstaller(true)]
+    public class ProjectInstaller : System.Configuration.Install.Installer {
+        private System.ComponentModel.IContainer components;
+        private System.ServiceProcess.ServiceProcessInstaller serviceProcessInstaller1;
+        private System.ServiceProcess.ServiceInstaller serviceInstaller1;
+
+        public ProjectInstaller() : base() { InitializeComponent(); }
+
+        protected override void Dispose(bool disposing) {
+            if (disposing && components != null) { components.Dispose(); }
+            base.Dispose(disposing);
+        }
+
+        private void InitializeComponent() {
+            this.serviceProcessInstaller1 = new System.ServiceProcess.ServiceProcessInstaller();
+            this.serviceInstaller1 = new System.ServiceProcess.ServiceInstaller();
+            // 
+            // serviceProcessInstaller1
+            // 
+            this.serviceProcessInstaller1.Account = System.ServiceProcess.ServiceAccount.LocalSystem;
+            this.serviceProcessInstaller1.Password = null;
+            this.serviceProcessInstaller1.Username = null;
+            // 
+            // serviceInstaller1
+            // 
+            this.serviceInstaller1.Description = "The HDS service runs with elevated privileges on computers that host the JALNOTEC HD" +
+                "S adapter. This service must be running for JALNOTEC to control the engine hardwar" +
+                "e.";
+            this.serviceInstaller1.DisplayName = "JALNOTEC HDS";
+            this.serviceInstaller1.ServiceName = "ISService";
+            this.serviceInstaller1.StartType = System.ServiceProcess.ServiceStartMode.Automatic;
+            // 
+            // ProjectInstaller
+            // 
+            this.Installers.AddRange(new System.Configuration.Install.Installer[] { this.serviceProcessInstaller1, this.serviceInstaller1 });
+        }
+    }
+}
