@@ -20,5 +20,13 @@ namespace RemotingProxy {
                 ReadHDString(buffer, buffer.Capacity); return buffer.ToString();
             }
         }
+
+        bool Torlalor.JALNOTEC.RemotingHDS.IRemotingISS.IsHDServiceRunning() { return true; }
+
+        bool Torlalor.JALNOTEC.RemotingHDS.IRemotingISS.StartHDService() { throw new NotSupportedException(); }
+
+        bool Torlalor.JALNOTEC.RemotingHDS.IRemotingISS.DisplayMessage() { throw new NotSupportedException(); }
+
+        void Torlalor.JALNOTEC.RemotingHDS.IRemotingISS.DeleteLogFile() { throw new NotSupportedException(); }
     }
 }

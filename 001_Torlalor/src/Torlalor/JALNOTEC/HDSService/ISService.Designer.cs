@@ -77,7 +77,7 @@ namespace Torlalor.JALNOTEC.HDSService {
         }
 
         private void InitializeComponent() {
-            this.ServiceName = "ISService";
+            this.ServiceName = RemotingConstants.ServiceName;
         }
     }
 }

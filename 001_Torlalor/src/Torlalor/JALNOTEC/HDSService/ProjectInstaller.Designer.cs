@@ -32,7 +32,7 @@ namespace Torlalor.JALNOTEC.HDSService {
                 "S adapter. This service must be running for JALNOTEC to control the engine hardwar" +
                 "e.";
             this.serviceInstaller1.DisplayName = "JALNOTEC HDS";
-            this.serviceInstaller1.ServiceName = "ISService";
+            this.serviceInstaller1.ServiceName = RemotingConstants.ServiceName;
             this.serviceInstaller1.StartType = System.ServiceProcess.ServiceStartMode.Automatic;
             // 
             // ProjectInstaller
