@@ -65,6 +65,7 @@ namespace Tests
             string log = Path.Combine(appDir, "HDS_Msg.log");
             using (RemotingISSProxy proxy = new RemotingISSProxy())
             {
+                Assert.InRange(DateTime.Parse(proxy.ReturnBootTime()), new DateTime(2000, 1, 1), DateTime.Now);
                 Assert.True(proxy.DisplayMessage());
                 Assert.True(File.Exists(log));
                 Assert.True(proxy.DisplayMessage());

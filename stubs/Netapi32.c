@@ -1,5 +1,6 @@
-/* Stand-in for Netapi32.dll's NetStatisticsGet as RemotingISSProxy.ReturnBootTime uses it: the statistics
-   buffer holds only its start time, this machine's boot time (btime in /proc/stat) as a Windows FILETIME. */
+/* Stand-in for Netapi32.dll's NetStatisticsGet and NetApiBufferFree as RemotingISSProxy.ReturnBootTime uses them:
+   the server statistics buffer holds only its start time, this machine's boot time (btime in /proc/stat) as a
+   32-bit count of seconds since 1970. */
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
@@ -17,6 +18,12 @@ int NetStatisticsGet(const uint16_t *serverName, const uint16_t *service, int le
     fclose(stat);
     if (btime < 0 || (*buffer = calloc(1, 216)) == NULL)
         return 1;
-    *(int64_t *)*buffer = (btime + 11644473600LL) * 10000000LL;
+    *(uint32_t *)*buffer = (uint32_t)btime;
+    return 0;
+}
+
+int NetApiBufferFree(void *buffer)
+{
+    free(buffer);
     return 0;
 }

@@ -22,11 +22,14 @@ namespace Torlalor.JALNOTEC.RemotingHDS
         [DllImport("Netapi32.dll", ExactSpelling = true, CharSet = CharSet.Unicode)]
         private static extern int NetStatisticsGet([MarshalAs(UnmanagedType.LPWStr)] string serverName, [MarshalAs(UnmanagedType.LPWStr)] string service, int level, int Options, out IntPtr intPtr);
 
+        [DllImport("Netapi32.dll", ExactSpelling = true)]
+        private static extern int NetApiBufferFree(IntPtr buffer);
+
         [StructLayout(LayoutKind.Sequential)]
         private struct NetStatisticsInfo
         {
-            [MarshalAs(UnmanagedType.I8)]
-            public Int64 StartTime;
+            [MarshalAs(UnmanagedType.U4)]
+            public UInt32 StartTime;
             public Int64 BytesReceived;
             public Int64 BytesSent;
             public Int64 SessionsStarted;
@@ -143,7 +146,7 @@ namespace Torlalor.JALNOTEC.RemotingHDS
             string LogFilePath = GetLogFilePath("HDS_Msg.log");
 
             //Get Boot Up time
-            DateTime BootTime = DateTime.Parse(ReturnBootTime());
+            DateTime BootTime = Convert.ToDateTime(ReturnBootTime());
 
             //file doesn't exist, write the current time (first time use)
             if (!File.Exists(LogFilePath))
@@ -231,8 +234,9 @@ namespace Torlalor.JALNOTEC.RemotingHDS
                 if (returnval == 0)
                 {
                     serverInfo = (NetStatisticsInfo)Marshal.PtrToStructure(bufPtr, typeof(NetStatisticsInfo));
+                    NetApiBufferFree(bufPtr);
                 }
-                retVal = DateTime.FromFileTime(serverInfo.StartTime).ToString();
+                retVal = DateTimeOffset.FromUnixTimeSeconds(serverInfo.StartTime).LocalDateTime.ToString();
              }
             catch
             {}
@@ -287,8 +291,8 @@ namespace Torlalor.JALNOTEC.RemotingHDS
                 baseKey = Registry.LocalMachine;
                 rk = baseKey.OpenSubKey(keyName);
 
-                string returnVal = (string)rk.GetValue(valueName);
-                rk.Close();
+                string returnVal = (string)rk?.GetValue(valueName);
+                rk?.Close();
                 baseKey.Close();
                 return returnVal;
             }

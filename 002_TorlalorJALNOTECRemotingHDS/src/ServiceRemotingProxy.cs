@@ -38,7 +38,7 @@ namespace Torlalor.JALNOTEC.RemotingHDS
             bool retVal = false;
             try
             {
-                ServiceController sc = new ServiceController(RemotingConstants.ServiceName);
+                using ServiceController sc = new ServiceController(RemotingConstants.ServiceName);
                 sc.Start();
                 sc.Refresh();
                 retVal = true;
@@ -61,7 +61,7 @@ namespace Torlalor.JALNOTEC.RemotingHDS
             bool retVal = false;
             try
             {
-                ServiceController sc = new ServiceController(RemotingConstants.ServiceName);
+                using ServiceController sc = new ServiceController(RemotingConstants.ServiceName);
                 if (sc.Status == ServiceControllerStatus.Running)
                 {
                     retVal = true;
