@@ -22,8 +22,8 @@ namespace Tests
         public void ClientStartsTheServiceAndReadsItsHDString()
         {
             string serviceKey = @"SYSTEM\CurrentControlSet\Services\" + RemotingConstants.ServiceName;
-            // The service exe in 001_Torlalor's own output folder, beside ServiceEntry.exe.config.
-            string serviceExe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory.Replace("/Tests/bin/", "/001_Torlalor/bin/"), "ServiceEntry.exe");
+            // The service exe in ServiceEntry's own output folder, beside ServiceEntry.exe.config.
+            string serviceExe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory.Replace("/Tests/bin/", "/ServiceEntry/bin/"), "ServiceEntry.exe");
             Registry.LocalMachine.DeleteSubKeyTree(serviceKey, false);
             using (RemotingISSProxy proxy = new RemotingISSProxy())
             {

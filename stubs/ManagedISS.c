@@ -1,6 +1,6 @@
 /* Stand-in for the HDS adapter's ManagedISS.dll: ReadHDString hands out the string that the adapter holds,
    taken here from the environment variable HDS_STRING (ASCII), as UTF-16; empty when it is unset.
-   001_Torlalor/App.config maps the adapter's mangled entry point to this name for Mono. */
+   ServiceEntry/App.config maps the adapter's mangled entry point to this name for Mono. */
 #include <stdint.h>
 #include <stdlib.h>
 
