@@ -9,7 +9,7 @@ namespace Torlalor.JALNOTEC.RemotingHDS
         #region IpcServiceChannelName Constant
         public static readonly string IpcServiceChannelName = "Torlalor_JALNOTEC_RemotingHDS";
         #endregion
-        #region ipcServicePortName Constant
+        #region IpcServicePortName Constant
         public static readonly string IpcServicePortName = "Torlalor_JALNOTEC_RemotingHDS";
         #endregion
 
@@ -23,7 +23,7 @@ namespace Torlalor.JALNOTEC.RemotingHDS
         #region HDSProviderName Constant
         public static readonly string HDSProviderName = "HDSRemotingProvider";
         #endregion
-        #region SoftwareProviderURI Constant
+        #region HDSProviderURI Constant
         public static readonly string HDSProviderURI = "ipc://" + IpcServicePortName + "/" + HDSProviderName;
         #endregion
 

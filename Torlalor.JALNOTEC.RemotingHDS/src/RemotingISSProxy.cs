@@ -8,7 +8,7 @@ using System.Text;
 
 namespace Torlalor.JALNOTEC.RemotingHDS
 {
-	#region RemotingISSProxy ClassREV 6
+	#region RemotingISSProxy Class
 	[Guid("BFDC992A-32BE-4D7F-B2F7-2E4184C816BA")]
 	[ClassInterface(ClassInterfaceType.None)]
 	[ComVisible(true)]
@@ -96,7 +96,7 @@ namespace Torlalor.JALNOTEC.RemotingHDS
             }
         }
 		#endregion
-		#region IInitializeISSClient Members
+		#region ServiceRemotingProxy Members
 		#region Initialize
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] 
 		override public void Initialize()
@@ -107,7 +107,7 @@ namespace Torlalor.JALNOTEC.RemotingHDS
 		}
 		#endregion
 		#endregion
-		#region IKillServProxy Members
+		#region IRemotingISS Members
 		#region HDString
 		public string HDString
 		{
