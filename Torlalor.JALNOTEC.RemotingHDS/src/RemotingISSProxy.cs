@@ -20,7 +20,7 @@ namespace Torlalor.JALNOTEC.RemotingHDS
         #endregion
         #region NetStatisticsInfo
         [DllImport("Netapi32.dll", ExactSpelling = true, CharSet = CharSet.Unicode)]
-        private static extern int NetStatisticsGet([MarshalAs(UnmanagedType.LPWStr)] string serverName, [MarshalAs(UnmanagedType.LPWStr)] string service, int level, int Options, out IntPtr intPtr);
+        private static extern int NetStatisticsGet([MarshalAs(UnmanagedType.LPWStr)] string serverName, [MarshalAs(UnmanagedType.LPWStr)] string service, int level, int options, out IntPtr bufPtr);
 
         [DllImport("Netapi32.dll", ExactSpelling = true)]
         private static extern int NetApiBufferFree(IntPtr buffer);

@@ -111,12 +111,12 @@ namespace Torlalor.JALNOTEC.RemotingHDS
                 NTAccount ntAccount = authenticatedUsersIdentifier.Translate(typeof(NTAccount)) as NTAccount;
                 properties["authorizedGroup"] = ntAccount.Value;
 
-                BinaryServerFormatterSinkProvider ss = new BinaryServerFormatterSinkProvider();
+                BinaryServerFormatterSinkProvider sinkProvider = new BinaryServerFormatterSinkProvider();
 
-                ss.TypeFilterLevel = TypeFilterLevel.Low;
+                sinkProvider.TypeFilterLevel = TypeFilterLevel.Low;
             
 			    // Create and register the channel.
-			    ipcChannel = new IpcChannel(properties, null,ss);
+			    ipcChannel = new IpcChannel(properties, null,sinkProvider);
 			    ChannelServices.RegisterChannel(ipcChannel, false);
 		    }
 		}
