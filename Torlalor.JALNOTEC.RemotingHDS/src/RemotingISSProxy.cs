@@ -151,8 +151,7 @@ namespace Torlalor.JALNOTEC.RemotingHDS
             //file doesn't exist, write the current time (first time use)
             if (!File.Exists(LogFilePath))
             {
-                DateTime timeToWrite = DateTime.Now;  //We need to compare both dates without millsec Part    
-                string strTimetoWrite = timeToWrite.ToString();
+                string strTimetoWrite = DateTime.Now.ToString();  //We need to compare both dates without millsec Part
                 try
                 {
                     File.WriteAllText(LogFilePath, strTimetoWrite, Encoding.UTF8);
